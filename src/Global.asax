@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="NFLcito_WEBAPI.WebApiApplication" Language="C#" %>
