@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Builds and serves the site on 127.0.0.1:$PORT (8080 unless set): MariaDB with the project's
-# schema (src/App_Data/nflcito.sql), the SQL Server stand-in (stubs/) on 127.0.0.1:1433,
+# schema (db/nflcito.sql), the SQL Server stand-in (stubs/) on 127.0.0.1:1433,
 # fastcgi-mono-server4 and nginx with the config below. Stops what it started when it ends.
 # With arguments, runs them as a command once the site answers, then stops: ./start.sh dotnet test tests
 set -euo pipefail
@@ -27,7 +27,7 @@ if ! mariadb-admin ping >/dev/null 2>&1; then
     service mariadb start >/dev/null
     started_db=1
 fi
-mariadb < src/App_Data/nflcito.sql
+mariadb < db/nflcito.sql
 
 dotnet stubs/bin/TdsStandIn.dll 1433 > "$run/stand-in.log" 2>&1 &
 pids+=($!)
