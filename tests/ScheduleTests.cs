@@ -30,14 +30,26 @@ public class ScheduleData : IAsyncLifetime
     // The README's INSERT: no route adds users.
     public static async Task AddUser(string username)
     {
-        using var connection = new MySqlConnection(Environment.GetEnvironmentVariable("NFLCITO_MARIADB")
-            ?? "Server=127.0.0.1;Port=3306;User ID=nflcito;Password=nflcito;Database=nflcito");
-        await connection.OpenAsync();
+        using var connection = await Open();
         using var command = new MySqlCommand("INSERT INTO users (username, password, image) VALUES (@user, SHA2(@pass, 256), @image)", connection);
         command.Parameters.AddWithValue("@user", username);
         command.Parameters.AddWithValue("@pass", "secret");
         command.Parameters.AddWithValue("@image", username + ".png");
         await command.ExecuteNonQueryAsync();
+    }
+
+    public static async Task<MySqlConnection> Open()
+    {
+        var connection = new MySqlConnection(Environment.GetEnvironmentVariable("NFLCITO_MARIADB")
+            ?? "Server=127.0.0.1;Port=3306;User ID=nflcito;Password=nflcito;Database=nflcito");
+        await connection.OpenAsync();
+        return connection;
+    }
+
+    public static async Task Sql(string sql)
+    {
+        using var connection = await Open();
+        await new MySqlCommand(sql, connection).ExecuteNonQueryAsync();
     }
 
     public static Task<string> PostGame(string route, string name, DateTime date, string away, int awayScore, string home, int homeScore) =>
@@ -133,8 +145,27 @@ public class ScheduleTests(ScheduleData data) : IClassFixture<ScheduleData>
     [Fact]
     public async Task LoginAcceptsTheRightPasswordOnly()
     {
-        Assert.Equal("Login successful", (string)await Site.Get($"api/Schedule/Login?user={data.Winner}&pass=secret"));
-        Assert.StartsWith("FAILED:", (string)await Site.Get($"api/Schedule/Login?user={data.Winner}&pass=wrong"));
+        Assert.Equal("Login successful", await Site.Post("api/Schedule/Login", new { user = data.Winner, pass = "secret" }));
+        Assert.StartsWith("FAILED:", await Site.Post("api/Schedule/Login", new { user = data.Winner, pass = "wrong" }));
+        // The password travels in the body only, never in the URL.
+        Assert.Equal(405, (int)(await Site.Client.GetAsync($"api/Schedule/Login?user={data.Winner}&pass=secret")).StatusCode);
+    }
+
+    [Fact]
+    public async Task AFailedProcedureCallIsAnErrorNotAnEmptyList()
+    {
+        // Without its table the procedures fail; the routes, with and without parameters, must not answer an empty list.
+        // PageTests never reach the database, and this class's tests run one at a time.
+        await ScheduleData.Sql("RENAME TABLE selections TO selections_away");
+        try
+        {
+            Assert.Equal(500, (int)(await Site.Client.GetAsync("api/Schedule/GET_Rankings")).StatusCode);
+            Assert.Equal(500, (int)(await Site.Client.GetAsync($"api/Schedule/GET_goodbad_ByWeek?week={Current.Week}&year={Current.Year}")).StatusCode);
+        }
+        finally
+        {
+            await ScheduleData.Sql("RENAME TABLE selections_away TO selections");
+        }
     }
 
     [Fact]

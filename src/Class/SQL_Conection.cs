@@ -75,6 +75,7 @@ namespace NFLcito_WEBAPI.Class
             catch (Exception ex)
             {
                 err = ex.ToString();
+                throw;
             }
             return result;
         }
@@ -105,6 +106,7 @@ namespace NFLcito_WEBAPI.Class
             catch (Exception ex)
             {
                 err = ex.ToString();
+                throw;
             }
 
             return result;

@@ -169,15 +169,15 @@ namespace NFLcito_WEBAPI.Controllers.Schedule
         }
 
 
-        [HttpGet]
+        [HttpPost]
         [Route("api/Schedule/Login")]
-        public IHttpActionResult Login(string user, string pass)
+        public IHttpActionResult Login(login credentials)
         {
             try
             {
                 SQLRequests myClass = new SQLRequests();
                 string logado = "";
-                logado = myClass.logins(user, pass);
+                logado = myClass.logins(credentials.user, credentials.pass);
 
                 return this.Ok(logado);
             }
