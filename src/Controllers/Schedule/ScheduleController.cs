@@ -21,7 +21,6 @@ namespace NFLcito_WEBAPI.Controllers.Schedule
             try
             {
                 SQLRequests myClass = new SQLRequests();
-                DataTable dataSchedule = new DataTable();
                 string json = "";
                 json = myClass.PostSchedule(games);
                 return this.Ok(json);
@@ -101,7 +100,6 @@ namespace NFLcito_WEBAPI.Controllers.Schedule
             try
             {
                 SQLRequests myClass = new SQLRequests();
-                DataTable dataSchedule = new DataTable();
                 string json = "";
                 json = myClass.PostSelections(games);
                 return this.Ok(json);
@@ -274,7 +272,6 @@ namespace NFLcito_WEBAPI.Controllers.Schedule
             try
             {
                 SQLRequests myClass = new SQLRequests();
-                DataTable dataSchedule = new DataTable();
                 string json = "";
                 json = myClass.PostNextSchedule(games);
                 return this.Ok(json);
